@@ -207,7 +207,7 @@ namespace ScreenElf
             Desktop.SaveDesktop();
         }
 
-        void miOnlyElf_Click(object sender, EventArgs e)
+        internal void miOnlyElf_Click(object sender, EventArgs e)
         {
             // files folder info
             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(elfFol);
@@ -298,7 +298,7 @@ namespace ScreenElf
         }
 
 
-        void miStop_Click(object sender, EventArgs e)
+        internal void miStop_Click(object sender, EventArgs e)
         {
             tim.Stop();
             miRot.Enabled = true;
