@@ -1,0 +1,246 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ScreenElf.Tests
+{
+    /// <summary>
+    /// Drives the program through its tray menu and options form, as Main joins them: each test
+    /// starts a new SomeClass, which shows the first image at once.
+    /// </summary>
+    public class SomeClassTests : IDisposable
+    {
+        private readonly SomeClass sc = new SomeClass();
+
+        public void Dispose()
+        {
+            sc.tim.Stop();
+            sc.timAutoSave.Stop();
+            // the tray icon; left to the finalizer it outlives the X connection
+            ((NotifyIcon)typeof(SomeClass).GetField("ni", System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.Instance).GetValue(sc)).Dispose();
+        }
+
+        private ToolStripItem Item(string text)
+        {
+            return sc.miRot.Owner.Items.Cast<ToolStripItem>().First(i => i.Text == text);
+        }
+
+        private string[] Names()
+        {
+            return sc.al.Cast<string>().Select(System.IO.Path.GetFileName).ToArray();
+        }
+
+        private static void PumpUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>
+        /// Runs open, which shows a modal dialog, and check on that dialog, which it then closes.
+        /// </summary>
+        private static void WithDialog(Action open, Action<Form> check)
+        {
+            Exception failure = null;
+            bool shown = false;
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                Form dlg = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (dlg == null) return;
+                t.Stop();
+                shown = true;
+                try { check(dlg); }
+                catch (Exception ex) { failure = ex; }
+                dlg.Close();
+            };
+            t.Start();
+            open();
+            t.Dispose();
+            if (failure != null) throw failure;
+            Assert.True(shown, "no dialog was shown");
+        }
+
+        private static void Click(CheckBox cb)
+        {
+            cb.AccessibilityObject.DoDefaultAction();
+        }
+
+        [Fact]
+        public void Start_ShowsTheMenuAndRotatesBothFoldersFromTheFirstImage()
+        {
+            Assert.Equal(new[] { "Rotate", "Stop", "Only Elf", "Options", "", "Exit" },
+                sc.miRot.Owner.Items.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.NotNull(sc.miRot.Image);
+            Assert.NotNull(sc.miStop.Image);
+            Assert.False(sc.miRot.Enabled);
+            Assert.True(sc.miStop.Enabled);
+            Assert.Equal(new[] { "img0.jpg", "img1.jpg", "elf1.jpg", "elf2.png" }, Names());
+            Assert.Equal(sc.al[0], sc.curr);
+            Assert.Equal(Style.Stretched, sc.s);
+            Assert.True(sc.tim.Enabled);
+            Assert.Equal(30000, sc.tim.Interval);
+        }
+        [Fact]
+        public void Rotation_WritesStretchedAndMovesToTheNextImageEachTickWrapping()
+        {
+            using (var desktop = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Control Panel\Desktop"))
+            {
+                desktop.SetValue("WallpaperStyle", "0");
+                desktop.SetValue("TileWallpaper", "1");
+            }
+            sc.tim.Stop();
+            sc.interval = 1;
+            sc.startRot();
+            PumpUntil(() => sc.curr == (string)sc.al[1]);
+            using (var desktop = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop"))
+            {
+                Assert.Equal("2", desktop.GetValue("WallpaperStyle"));
+                Assert.Equal("0", desktop.GetValue("TileWallpaper"));
+            }
+            sc.br = sc.al.Count - 1;
+            PumpUntil(() => sc.curr == (string)sc.al[0]);
+            Assert.Equal(0, sc.br);
+        }
+
+        [Fact]
+        public void Rotation_WithoutImagesShowsTheMessageAndLeavesItStopped()
+        {
+            string empty = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(
+                System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            Item("Stop").PerformClick();
+            sc.winFol = empty;
+            sc.elfFol = empty;
+            WithDialog(() => sc.startRot(), dlg => Assert.Equal("ScreenElf", dlg.Text));
+            Assert.True(sc.miRot.Enabled);
+            Assert.False(sc.miStop.Enabled);
+            Assert.False(sc.tim.Enabled);
+        }
+
+        [Fact]
+        public void StopAndRotate_StopTheTimerAndStartAgainFromTheFirstImage()
+        {
+            Item("Stop").PerformClick();
+            Assert.False(sc.tim.Enabled);
+            Assert.True(sc.miRot.Enabled);
+            Assert.False(sc.miStop.Enabled);
+            sc.br = 2;
+            Item("Rotate").PerformClick();
+            Assert.True(sc.tim.Enabled);
+            Assert.Equal(0, sc.br);
+            Assert.Equal(sc.al[0], sc.curr);
+            Assert.False(sc.miRot.Enabled);
+            Assert.True(sc.miStop.Enabled);
+        }
+
+        [Fact]
+        public void OnlyElf_RestartsARunningRotationOnTheImagesFolderAloneAndBack()
+        {
+            Item("Only Elf").PerformClick();
+            Assert.True(sc.onlyElf);
+            Assert.True(sc.miOnlyElf.Checked);
+            Assert.Equal(new[] { "elf1.jpg", "elf2.png" }, Names());
+            Assert.Equal(sc.al[0], sc.curr);
+            Assert.True(sc.tim.Enabled);
+            Item("Only Elf").PerformClick();
+            Assert.False(sc.miOnlyElf.Checked);
+            Assert.Equal(4, sc.al.Count);
+        }
+
+        [Fact]
+        public void OnlyElf_WhileStoppedOnlyKeepsTheModeForTheNextStart()
+        {
+            Item("Stop").PerformClick();
+            Item("Only Elf").PerformClick();
+            Assert.True(sc.onlyElf);
+            Assert.False(sc.tim.Enabled);
+            Assert.Equal(4, sc.al.Count);
+            Item("Rotate").PerformClick();
+            Assert.Equal(new[] { "elf1.jpg", "elf2.png" }, Names());
+        }
+
+        [Fact]
+        public void OnlyElf_WithAnEmptyImagesFolderShowsTheMessageAndForcesTheModeOff()
+        {
+            Item("Only Elf").PerformClick();
+            sc.elfFol = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(
+                System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            WithDialog(() => Item("Only Elf").PerformClick(), dlg => Assert.Equal("ScreenElf", dlg.Text));
+            Assert.False(sc.onlyElf);
+            Assert.False(sc.miOnlyElf.Checked);
+            Assert.Equal(new[] { "elf1.jpg", "elf2.png" }, Names());
+        }
+
+        [Fact]
+        public void Options_ShowsTheStateOnceAndItsControlsDoTheMenusJobs()
+        {
+            WithDialog(() => Item("Options").PerformClick(), dlg =>
+            {
+                frmMain f = Assert.IsType<frmMain>(dlg);
+                Assert.Same(f, sc.f);
+                Item("Options").PerformClick();
+                Assert.Single(Application.OpenForms.Cast<Form>(), o => o.Name == "frmMain");
+                Assert.Equal("img0.jpg", f.lblCur.Text);
+                Assert.False(f.btnRotate.Enabled);
+                Assert.True(f.btnStop.Enabled);
+                Assert.False(f.cbOS.Checked);
+                Assert.True(f.rbStr.Checked);
+
+                f.btnStop.PerformClick();
+                Assert.False(sc.tim.Enabled);
+                Assert.True(f.btnRotate.Enabled);
+                Assert.False(f.btnStop.Enabled);
+                Assert.True(sc.miRot.Enabled);
+                f.btnRotate.PerformClick();
+                Assert.True(sc.tim.Enabled);
+                Assert.False(f.btnRotate.Enabled);
+
+                Click(f.cbOS);
+                Assert.True(sc.onlyElf);
+                Assert.True(f.cbOS.Checked);
+                Assert.True(sc.miOnlyElf.Checked);
+                Assert.Equal("elf1.jpg", f.lblCur.Text);
+                Item("Only Elf").PerformClick();
+                Assert.False(f.cbOS.Checked);
+            });
+        }
+
+        [Fact]
+        public void Autosave_IsSetFromTheOptionsReadAtStartAndSavedAtExit()
+        {
+            WithDialog(() => Item("Options").PerformClick(), dlg =>
+            {
+                CheckBox cb = dlg.Controls.Find("cbAutosave", true).OfType<CheckBox>().Single();
+                Click(cb);
+                Assert.True(Properties.Settings.Default.Autosave);
+                Assert.True(sc.timAutoSave.Enabled);
+                Click(cb);
+                Assert.False(Properties.Settings.Default.Autosave);
+                Assert.False(sc.timAutoSave.Enabled);
+                Click(cb);
+            });
+            var second = new SomeClass();
+            Assert.True(second.timAutoSave.Enabled);
+            second.tim.Stop();
+            second.timAutoSave.Stop();
+            // as in Main, the message loop returns once Exit has been chosen
+            Item("Exit").PerformClick();
+            Application.Run();
+            Properties.Settings.Default.Autosave = false;
+            Properties.Settings.Default.Reload();
+            Assert.True(Properties.Settings.Default.Autosave);
+            Properties.Settings.Default.Autosave = false;
+            Properties.Settings.Default.Save();
+        }
+    }
+}
+
