@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -31,8 +32,26 @@ namespace ScreenElf.Tests
 
         private string[] Names()
         {
-            return sc.al.Cast<string>().Select(System.IO.Path.GetFileName).ToArray();
+            return sc.al.Cast<string>().Select(Path.GetFileName).ToArray();
         }
+
+        private static string TempDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        }
+
+        /// <summary>
+        /// A file of the stand-in's, named by the environment variable that it reads.
+        /// </summary>
+        private static string StubFile(string variable, string text)
+        {
+            string file = Path.Combine(TempDir(), variable);
+            if (text != null) File.WriteAllText(file, text);
+            Environment.SetEnvironmentVariable(variable, file);
+            return file;
+        }
+
+        private static readonly string data = Path.GetDirectoryName(Application.ExecutablePath) + "/Data/";
 
         private static void PumpUntil(Func<bool> done)
         {
@@ -91,32 +110,37 @@ namespace ScreenElf.Tests
             Assert.Equal(30000, sc.tim.Interval);
         }
         [Fact]
-        public void Rotation_WritesStretchedAndMovesToTheNextImageEachTickWrapping()
+        public void Rotation_AppliesEachImageStretchedInTurnThroughABmpCopyAndWraps()
         {
+            string wallpaper = StubFile("STUB_WALLPAPER_FILE", null);
             using (var desktop = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Control Panel\Desktop"))
             {
                 desktop.SetValue("WallpaperStyle", "0");
                 desktop.SetValue("TileWallpaper", "1");
             }
+            Func<string, bool> applied = path => File.Exists(wallpaper) && File.ReadAllText(wallpaper) == path + "\n";
             sc.tim.Stop();
             sc.interval = 1;
             sc.startRot();
-            PumpUntil(() => sc.curr == (string)sc.al[1]);
+            PumpUntil(() => applied((string)sc.al[0]));
+            PumpUntil(() => applied((string)sc.al[1]));
             using (var desktop = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop"))
             {
                 Assert.Equal("2", desktop.GetValue("WallpaperStyle"));
                 Assert.Equal("0", desktop.GetValue("TileWallpaper"));
             }
-            sc.br = sc.al.Count - 1;
-            PumpUntil(() => sc.curr == (string)sc.al[0]);
+            sc.br = 2;
+            // elf2.png: this machine takes the Vista branch, which hands on a .bmp copy in Temp
+            PumpUntil(() => applied(Path.GetDirectoryName(Application.ExecutablePath) + "\\Temp\\elf2.bmp"));
+            Assert.Equal("elf2.png", Path.GetFileName(sc.curr));
+            PumpUntil(() => applied((string)sc.al[0]));
             Assert.Equal(0, sc.br);
         }
 
         [Fact]
         public void Rotation_WithoutImagesShowsTheMessageAndLeavesItStopped()
         {
-            string empty = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(
-                System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string empty = TempDir();
             Item("Stop").PerformClick();
             sc.winFol = empty;
             sc.elfFol = empty;
@@ -172,8 +196,7 @@ namespace ScreenElf.Tests
         public void OnlyElf_WithAnEmptyImagesFolderShowsTheMessageAndForcesTheModeOff()
         {
             Item("Only Elf").PerformClick();
-            sc.elfFol = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(
-                System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            sc.elfFol = TempDir();
             WithDialog(() => Item("Only Elf").PerformClick(), dlg => Assert.Equal("ScreenElf", dlg.Text));
             Assert.False(sc.onlyElf);
             Assert.False(sc.miOnlyElf.Checked);
@@ -241,6 +264,54 @@ namespace ScreenElf.Tests
             Properties.Settings.Default.Autosave = false;
             Properties.Settings.Default.Save();
         }
+
+        [Fact]
+        public void Desktop_OptionsSaveTheIconLayoutAndRestoreItByLabel()
+        {
+            string icons = StubFile("STUB_DESKTOP_FILE", "10 10 A\n30 -20 B b\n50 50 C\n");
+            WithDialog(() => Item("Options").PerformClick(), dlg =>
+            {
+                ((Button)dlg.Controls.Find("btnSave", true)[0]).PerformClick();
+                Assert.Equal(new[] { "A", "B b", "C" }, File.ReadAllLines(data + "Items.txt"));
+                Assert.Equal(new[] { "10", "30", "50" }, File.ReadAllLines(data + "CoordsX.txt"));
+                Assert.Equal(new[] { "10", "-20", "50" }, File.ReadAllLines(data + "CoordsY.txt"));
+                File.WriteAllText(icons, "0 0 C\n99 99 A\n5 5 D\n7 7 B b\n");
+                ((Button)dlg.Controls.Find("btnRestore", true)[0]).PerformClick();
+            });
+            Assert.Equal(new[] { "50 50 C", "10 10 A", "5 5 D", "30 -20 B b" }, File.ReadAllLines(icons));
+        }
+
+        [Fact]
+        public void Desktop_AutosaveSavesTheLayoutOnItsTimer()
+        {
+            StubFile("STUB_DESKTOP_FILE", "1 2 E\n");
+            File.Delete(data + "Items.txt");
+            sc.timAutoSave.Interval = 100;
+            sc.timAutoSave.Start();
+            PumpUntil(() => File.Exists(data + "Items.txt"));
+            Assert.Equal(new[] { "E" }, File.ReadAllLines(data + "Items.txt"));
+        }
+
+        [Fact]
+        public void Desktop_WithoutListViewIconsOrSavedLayoutLeavesEverythingAsItIs()
+        {
+            StubFile("STUB_DESKTOP_FILE", null);
+            Assert.False(Desktop.SaveDesktop());
+            Assert.False(Desktop.RestoreDesktop());
+
+            File.WriteAllText(data + "Items.txt", "kept\n");
+            StubFile("STUB_DESKTOP_FILE", "");
+            Assert.False(Desktop.SaveDesktop());
+            Assert.False(Desktop.RestoreDesktop());
+            Assert.Equal("kept\n", File.ReadAllText(data + "Items.txt"));
+
+            // nothing saved yet, as in a new process
+            File.Delete(data + "Items.txt");
+            Desktop.m_Items = null;
+            Desktop.m_OriginalPoint = null;
+            string icons = StubFile("STUB_DESKTOP_FILE", "3 4 F\n");
+            Assert.False(Desktop.RestoreDesktop());
+            Assert.Equal("3 4 F\n", File.ReadAllText(icons));
+        }
     }
 }
-
