@@ -108,6 +108,11 @@ namespace ScreenElf.Tests
             Assert.Equal(Style.Stretched, sc.s);
             Assert.True(sc.tim.Enabled);
             Assert.Equal(30000, sc.tim.Interval);
+            using (var advanced = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
+                @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced"))
+            {
+                Assert.Equal(1, advanced.GetValue("ShowInfoTip"));
+            }
         }
         [Fact]
         public void Rotation_AppliesEachImageStretchedInTurnThroughABmpCopyAndWraps()
