@@ -405,6 +405,7 @@ namespace ScreenElf
                     System.Drawing.Image img = System.Drawing.Image.FromFile(mi.filePath);
                     // save as bmp in a temp folder in our app's folder
                     img.Save(fileTemp, System.Drawing.Imaging.ImageFormat.Bmp);
+                    img.Dispose();
                     // write the file path to our bmp
                     mi.filePath = fileTemp;
                 }
@@ -445,6 +446,7 @@ namespace ScreenElf
                     System.Drawing.Image img = System.Drawing.Image.FromFile(mi.filePath);
                     // save as bmp in a temp folder in our app's folder
                     img.Save(fileTemp, System.Drawing.Imaging.ImageFormat.Bmp);
+                    img.Dispose();
                     // write the file path to our bmp
                     mi.filePath = fileTemp;
                 }
@@ -788,11 +790,11 @@ namespace ScreenElf
 
         /// <summary>
         /// Releases the whole region and then closes the handle. Any use of hProcess after this
-        /// call acts on a closed handle.
+        /// call acts on a closed handle. MEM_RELEASE takes a size of 0, the whole region.
         /// </summary>
         public static void FreeMemSharedNT(IntPtr hProcess, IntPtr MemAddress, Int32 memSize)
         {
-            VirtualFreeEx(hProcess, MemAddress, memSize, MEM_RELEASE);
+            VirtualFreeEx(hProcess, MemAddress, 0, MEM_RELEASE);
             CloseHandle(hProcess);
         }
 
@@ -821,8 +823,8 @@ namespace ScreenElf
                 return false;
 
             style = GetWindowLong(deskTophWnd, GWL_STYLE);
-            // Auto-arrange is turned off through the parent view's menu command. It is not turned
-            // back on afterwards, and m_AutoArrange only records that it was on.
+            // Auto-arrange is turned off through the parent view's menu command. It is turned back
+            // on once the icons are counted, and m_AutoArrange only records that it was on.
             if ((style & LVS_AUTOARRANGE) == LVS_AUTOARRANGE)
             {
                 m_AutoArrange = true;
@@ -833,6 +835,8 @@ namespace ScreenElf
 
             //Get the desktop icon count
             itemCount = SendMessage(deskTophWnd, LVM_GETITEMCOUNT, 0, 0);
+            if ((style & LVS_AUTOARRANGE) == LVS_AUTOARRANGE)
+                SendMessage(GetParent(deskTophWnd), WM_COMMAND, IDM_TOGGLEAUTOARRANGE, 0);
 
             // This returns early with the saved files left unchanged, so a later restore uses the
             // previous snapshot.
@@ -880,10 +884,9 @@ namespace ScreenElf
                 ReadProcessMemory(hProcess, Memtext, strbuffer, MAX_LVMSTRING, ref lpNumberOfBytesRead);
                 m_Items[i] = strbuffer.ToString();
             }
-            // FreeMemSharedNT closes hProcess, so the two calls after it and the final CloseHandle
-            // act on a handle that is already closed.
-            FreeMemSharedNT(hProcess, Memtext, MAX_LVMSTRING);
-            FreeMemSharedNT(hProcess, MemLVItem, structSize);
+            // Both blocks are released before the handle is closed.
+            VirtualFreeEx(hProcess, Memtext, 0, MEM_RELEASE);
+            VirtualFreeEx(hProcess, MemLVItem, 0, MEM_RELEASE);
             CloseHandle(hProcess);
 
             // write the desktop items and their coordinates to files
@@ -1067,7 +1070,8 @@ namespace ScreenElf
             lItem = new LVITEM();
             sItem = System.Runtime.InteropServices.Marshal.SizeOf(lItem);
             // This call opens the desktop process a second time and overwrites hProcess, so the
-            // handle from the call above is never closed.
+            // handle from the call above is closed first.
+            CloseHandle(hProcess);
             memL = GetMemSharedNT(procID, sItem, ref hProcess);
 
 
@@ -1108,8 +1112,8 @@ namespace ScreenElf
                 }
 
             }
-            FreeMemSharedNT(hProcess, pMemtext, MAX_LVMSTRING);
-            FreeMemSharedNT(hProcess, memL, sItem);
+            VirtualFreeEx(hProcess, pMemtext, 0, MEM_RELEASE);
+            VirtualFreeEx(hProcess, memL, 0, MEM_RELEASE);
             CloseHandle(hProcess); //close the handle
             return true;
         }

@@ -8,7 +8,11 @@
  *   file that STUB_DESKTOP_FILE names exists. That file holds the icons, one a line: "x y label".
  *   The list view answers LVM_GETITEMCOUNT, LVM_GETITEMPOSITION, LVM_GETITEMTEXT and
  *   LVM_SETITEMPOSITION, which writes the moved icon back to the file.
- * - The "desktop process" is the caller's own: its memory is allocated, copied and freed here.
+ *   Toggling auto-arrange prints its new state.
+ * - The "desktop process" is the caller's own: its memory is allocated, copied and freed here,
+ *   through handles that OpenProcess gives and CloseHandle closes. As on Windows, a closed handle
+ *   allocates and frees nothing, and MEM_RELEASE takes a size of 0. StubRemoteBlocks, called by
+ *   the tests alone, counts the blocks still allocated.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -26,6 +30,7 @@
 #define LVM_SETITEMPOSITION 4111
 #define LVM_GETITEMPOSITION 4112
 #define LVM_GETITEMTEXT 4141
+#define MEM_RELEASE 32768
 
 enum { PROGMAN = 0x101, DEFVIEW = 0x102, LISTVIEW = 0x103 };
 
@@ -40,6 +45,8 @@ typedef struct { int x, y; } POINT;
 
 static struct { int x, y; char label[260]; } icons[256];
 static int autoArrange = 1;
+static char handles[64];
+static int blocks;
 
 static const char *desktop_file(void)
 {
@@ -117,6 +124,8 @@ int SendMessageA(intptr_t hWnd, int msg, int wParam, intptr_t lParam)
     int n;
     if (hWnd == DEFVIEW && msg == WM_COMMAND && wParam == IDM_TOGGLEAUTOARRANGE) {
         autoArrange = !autoArrange;
+        printf("auto-arrange: %s\n", autoArrange ? "on" : "off");
+        fflush(stdout);
         return 0;
     }
     if (hWnd != LISTVIEW || (n = load_icons()) < 0) return 0;
@@ -142,20 +151,40 @@ int SendMessageA(intptr_t hWnd, int msg, int wParam, intptr_t lParam)
     return 0;
 }
 
+static int is_open(intptr_t h)
+{
+    return h > 0 && h < 64 && handles[h];
+}
+
 intptr_t OpenProcess(int dwDesiredAccess, int bInheritHandle, int dwProcessId)
 {
-    return dwProcessId == getpid() ? dwProcessId : 0;
+    if (dwProcessId != getpid()) return 0;
+    for (int i = 1; i < 64; i++)
+        if (!handles[i]) {
+            handles[i] = 1;
+            return i;
+        }
+    return 0;
 }
 
 void *VirtualAllocEx(intptr_t hProcess, int lpAddress, int dwSize, int flAllocationType, int flProtect)
 {
-    return hProcess ? calloc(1, dwSize > 0 ? dwSize : 1) : NULL;
+    if (!is_open(hProcess) || dwSize <= 0) return NULL;
+    blocks++;
+    return calloc(1, dwSize);
 }
 
 int VirtualFreeEx(intptr_t hProcess, void *lpAddress, int dwSize, int dwFreeType)
 {
+    if (!is_open(hProcess) || !lpAddress || (dwFreeType == MEM_RELEASE && dwSize != 0)) return 0;
     free(lpAddress);
+    blocks--;
     return 1;
+}
+
+int StubRemoteBlocks(void)
+{
+    return blocks;
 }
 
 int ReadProcessMemory(intptr_t hProcess, const void *lpBaseAddress, void *lpBuffer, int nSize, int *lpNumberOfBytesRead)
@@ -174,5 +203,7 @@ int WriteProcessMemory(intptr_t hProcess, void *lpBaseAddress, const void *lpBuf
 
 int CloseHandle(intptr_t hObject)
 {
+    if (!is_open(hObject)) return 0;
+    handles[hObject] = 0;
     return 1;
 }

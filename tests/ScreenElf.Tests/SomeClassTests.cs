@@ -89,6 +89,31 @@ namespace ScreenElf.Tests
             Assert.True(shown, "no dialog was shown");
         }
 
+        [System.Runtime.InteropServices.DllImport("user32")]
+        private static extern IntPtr FindWindowA(string cls, string name);
+        [System.Runtime.InteropServices.DllImport("user32")]
+        private static extern IntPtr FindWindowExA(IntPtr parent, int childAfter, string cls, string name);
+        [System.Runtime.InteropServices.DllImport("user32")]
+        private static extern int GetWindowLongA(IntPtr hWnd, int index);
+        [System.Runtime.InteropServices.DllImport("user32")]
+        private static extern int SendMessageA(IntPtr hWnd, int msg, int wParam, int lParam);
+        /// <summary>
+        /// The blocks still allocated in the stand-in's desktop process.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("user32")]
+        private static extern int StubRemoteBlocks();
+
+        /// <summary>
+        /// Whether the desktop list view auto-arranges; with on, it is first turned on through its parent.
+        /// </summary>
+        private static bool AutoArrange(bool on = false)
+        {
+            IntPtr view = FindWindowExA(FindWindowA("Progman", null), 0, "SHELLDLL_DefView", null);
+            bool isOn = (GetWindowLongA(FindWindowExA(view, 0, "SysListView32", null), -16) & 256) != 0;
+            if (on && !isOn) SendMessageA(view, 273, 28737, 0);
+            return isOn || on;
+        }
+
         private static void Click(CheckBox cb)
         {
             cb.AccessibilityObject.DoDefaultAction();
@@ -274,9 +299,13 @@ namespace ScreenElf.Tests
         public void Desktop_OptionsSaveTheIconLayoutAndRestoreItByLabel()
         {
             string icons = StubFile("STUB_DESKTOP_FILE", "10 10 A\n30 -20 B b\n50 50 C\n");
+            AutoArrange(true);
+            int blocks = StubRemoteBlocks();
             WithDialog(() => Item("Options").PerformClick(), dlg =>
             {
                 ((Button)dlg.Controls.Find("btnSave", true)[0]).PerformClick();
+                Assert.True(AutoArrange());
+                Assert.Equal(blocks, StubRemoteBlocks());
                 Assert.Equal(new[] { "A", "B b", "C" }, File.ReadAllLines(data + "Items.txt"));
                 Assert.Equal(new[] { "10", "30", "50" }, File.ReadAllLines(data + "CoordsX.txt"));
                 Assert.Equal(new[] { "10", "-20", "50" }, File.ReadAllLines(data + "CoordsY.txt"));
