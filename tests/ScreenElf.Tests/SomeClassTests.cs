@@ -104,14 +104,16 @@ namespace ScreenElf.Tests
         private static extern int StubRemoteBlocks();
 
         /// <summary>
-        /// Whether the desktop list view auto-arranges; with on, it is first turned on through its parent.
+        /// The desktop's view, whose menu command toggles its list view's auto-arrange.
         /// </summary>
-        private static bool AutoArrange(bool on = false)
+        private static IntPtr DefView()
         {
-            IntPtr view = FindWindowExA(FindWindowA("Progman", null), 0, "SHELLDLL_DefView", null);
-            bool isOn = (GetWindowLongA(FindWindowExA(view, 0, "SysListView32", null), -16) & 256) != 0;
-            if (on && !isOn) SendMessageA(view, 273, 28737, 0);
-            return isOn || on;
+            return FindWindowExA(FindWindowA("Progman", null), 0, "SHELLDLL_DefView", null);
+        }
+
+        private static bool AutoArrange()
+        {
+            return (GetWindowLongA(FindWindowExA(DefView(), 0, "SysListView32", null), -16) & 256) != 0;
         }
 
         private static void Click(CheckBox cb)
@@ -299,7 +301,7 @@ namespace ScreenElf.Tests
         public void Desktop_OptionsSaveTheIconLayoutAndRestoreItByLabel()
         {
             string icons = StubFile("STUB_DESKTOP_FILE", "10 10 A\n30 -20 B b\n50 50 C\n");
-            AutoArrange(true);
+            if (!AutoArrange()) SendMessageA(DefView(), 273, 28737, 0);
             int blocks = StubRemoteBlocks();
             WithDialog(() => Item("Options").PerformClick(), dlg =>
             {
