@@ -30,7 +30,7 @@ namespace ScreenElf
             Application.SetCompatibleTextRenderingDefault(false);
             // The instance is kept alive by its event handlers and timers. The message loop runs
             // without a main form, so only Application.Exit ends it.
-            new SomeClass();
+            new TrayApp();
             Application.Run();
 
             // This keeps the mutex reachable until Run returns. Without it the mutex could be
@@ -39,7 +39,7 @@ namespace ScreenElf
         }
     }
 
-    public class SomeClass
+    public class TrayApp
     {
         private System.Windows.Forms.NotifyIcon ni;
 
@@ -91,7 +91,7 @@ namespace ScreenElf
         private static extern int SystemParametersInfo(int uAction,
             int uParam, string lpvParam, int fuWinIni);
 
-        public SomeClass()
+        public TrayApp()
         {//constructor
             ni = new NotifyIcon();
 

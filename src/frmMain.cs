@@ -4,41 +4,41 @@ using System.Windows.Forms;
 namespace ScreenElf
 {
     /// <summary>
-    /// The options form. It shows the state of the SomeClass that opened it, and its controls do
+    /// The options form. It shows the state of the TrayApp that opened it, and its controls do
     /// what the tray menu items do.
     /// </summary>
     public partial class frmMain : Form
     {
-        private SomeClass sc;
+        private TrayApp app;
 
-        public frmMain(SomeClass sc)
+        public frmMain(TrayApp app)
         {
             InitializeComponent();
-            this.sc = sc;
-            lblCur.Text = System.IO.Path.GetFileName(sc.curr);
-            btnRotate.Enabled = sc.miRot.Enabled;
-            btnStop.Enabled = sc.miStop.Enabled;
-            cbOS.Checked = sc.onlyElf;
-            rbTile.Checked = sc.s == Style.Tiled;
-            rbStr.Checked = sc.s == Style.Stretched;
-            rbCen.Checked = sc.s == Style.Centered;
+            this.app = app;
+            lblCur.Text = System.IO.Path.GetFileName(app.curr);
+            btnRotate.Enabled = app.miRot.Enabled;
+            btnStop.Enabled = app.miStop.Enabled;
+            cbOS.Checked = app.onlyElf;
+            rbTile.Checked = app.s == Style.Tiled;
+            rbStr.Checked = app.s == Style.Stretched;
+            rbCen.Checked = app.s == Style.Centered;
             cbAutosave.Checked = Properties.Settings.Default.Autosave;
         }
 
         private void btnRotate_Click(object sender, EventArgs e)
         {
-            sc.startRot();
+            app.startRot();
         }
 
         private void btnStop_Click(object sender, EventArgs e)
         {
-            sc.miStop_Click(sender, e);
+            app.miStop_Click(sender, e);
         }
 
         private void cbOS_Click(object sender, EventArgs e)
         {
-            // SomeClass sets cbOS.Checked to the mode it ends in.
-            sc.miOnlyElf_Click(sender, e);
+            // TrayApp sets cbOS.Checked to the mode it ends in.
+            app.miOnlyElf_Click(sender, e);
         }
 
         private void cbAutosave_Click(object sender, EventArgs e)
@@ -46,11 +46,11 @@ namespace ScreenElf
             Properties.Settings.Default.Autosave = cbAutosave.Checked;
             if (cbAutosave.Checked)
             {
-                sc.timAutoSave.Start();
+                app.timAutoSave.Start();
             }
             else
             {
-                sc.timAutoSave.Stop();
+                app.timAutoSave.Stop();
             }
         }
 

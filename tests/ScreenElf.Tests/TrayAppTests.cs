@@ -10,29 +10,29 @@ namespace ScreenElf.Tests
 {
     /// <summary>
     /// Drives the program through its tray menu and options form, as Main joins them: each test
-    /// starts a new SomeClass, which shows the first image at once.
+    /// starts a new TrayApp, which shows the first image at once.
     /// </summary>
-    public class SomeClassTests : IDisposable
+    public class TrayAppTests : IDisposable
     {
-        private readonly SomeClass sc = new SomeClass();
+        private readonly TrayApp app = new TrayApp();
 
         public void Dispose()
         {
-            sc.tim.Stop();
-            sc.timAutoSave.Stop();
+            app.tim.Stop();
+            app.timAutoSave.Stop();
             // the tray icon; left to the finalizer it outlives the X connection
-            ((NotifyIcon)typeof(SomeClass).GetField("ni", System.Reflection.BindingFlags.NonPublic
-                | System.Reflection.BindingFlags.Instance).GetValue(sc)).Dispose();
+            ((NotifyIcon)typeof(TrayApp).GetField("ni", System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.Instance).GetValue(app)).Dispose();
         }
 
         private ToolStripItem Item(string text)
         {
-            return sc.miRot.Owner.Items.Cast<ToolStripItem>().First(i => i.Text == text);
+            return app.miRot.Owner.Items.Cast<ToolStripItem>().First(i => i.Text == text);
         }
 
         private string[] Names()
         {
-            return sc.al.Cast<string>().Select(Path.GetFileName).ToArray();
+            return app.al.Cast<string>().Select(Path.GetFileName).ToArray();
         }
 
         private static string TempDir()
@@ -125,16 +125,16 @@ namespace ScreenElf.Tests
         public void Start_ShowsTheMenuAndRotatesBothFoldersFromTheFirstImage()
         {
             Assert.Equal(new[] { "Rotate", "Stop", "Only Elf", "Options", "", "Exit" },
-                sc.miRot.Owner.Items.Cast<ToolStripItem>().Select(i => i.Text));
-            Assert.NotNull(sc.miRot.Image);
-            Assert.NotNull(sc.miStop.Image);
-            Assert.False(sc.miRot.Enabled);
-            Assert.True(sc.miStop.Enabled);
+                app.miRot.Owner.Items.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.NotNull(app.miRot.Image);
+            Assert.NotNull(app.miStop.Image);
+            Assert.False(app.miRot.Enabled);
+            Assert.True(app.miStop.Enabled);
             Assert.Equal(new[] { "img0.jpg", "img1.jpg", "elf1.jpg", "elf2.png" }, Names());
-            Assert.Equal(sc.al[0], sc.curr);
-            Assert.Equal(Style.Stretched, sc.s);
-            Assert.True(sc.tim.Enabled);
-            Assert.Equal(30000, sc.tim.Interval);
+            Assert.Equal(app.al[0], app.curr);
+            Assert.Equal(Style.Stretched, app.s);
+            Assert.True(app.tim.Enabled);
+            Assert.Equal(30000, app.tim.Interval);
             using (var advanced = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
                 @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced"))
             {
@@ -151,22 +151,22 @@ namespace ScreenElf.Tests
                 desktop.SetValue("TileWallpaper", "1");
             }
             Func<string, bool> applied = path => File.Exists(wallpaper) && File.ReadAllText(wallpaper) == path + "\n";
-            sc.tim.Stop();
-            sc.interval = 1;
-            sc.startRot();
-            PumpUntil(() => applied((string)sc.al[0]));
-            PumpUntil(() => applied((string)sc.al[1]));
+            app.tim.Stop();
+            app.interval = 1;
+            app.startRot();
+            PumpUntil(() => applied((string)app.al[0]));
+            PumpUntil(() => applied((string)app.al[1]));
             using (var desktop = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop"))
             {
                 Assert.Equal("2", desktop.GetValue("WallpaperStyle"));
                 Assert.Equal("0", desktop.GetValue("TileWallpaper"));
             }
-            sc.br = 2;
+            app.br = 2;
             // elf2.png: this machine takes the Vista branch, which hands on a .bmp copy in Temp
             PumpUntil(() => applied(Path.GetDirectoryName(Application.ExecutablePath) + "\\Temp\\elf2.bmp"));
-            Assert.Equal("elf2.png", Path.GetFileName(sc.curr));
-            PumpUntil(() => applied((string)sc.al[0]));
-            Assert.Equal(0, sc.br);
+            Assert.Equal("elf2.png", Path.GetFileName(app.curr));
+            PumpUntil(() => applied((string)app.al[0]));
+            Assert.Equal(0, app.br);
         }
 
         [Fact]
@@ -174,42 +174,42 @@ namespace ScreenElf.Tests
         {
             string empty = TempDir();
             Item("Stop").PerformClick();
-            sc.winFol = empty;
-            sc.elfFol = empty;
-            WithDialog(() => sc.startRot(), dlg => Assert.Equal("ScreenElf", dlg.Text));
-            Assert.True(sc.miRot.Enabled);
-            Assert.False(sc.miStop.Enabled);
-            Assert.False(sc.tim.Enabled);
+            app.winFol = empty;
+            app.elfFol = empty;
+            WithDialog(() => app.startRot(), dlg => Assert.Equal("ScreenElf", dlg.Text));
+            Assert.True(app.miRot.Enabled);
+            Assert.False(app.miStop.Enabled);
+            Assert.False(app.tim.Enabled);
         }
 
         [Fact]
         public void StopAndRotate_StopTheTimerAndStartAgainFromTheFirstImage()
         {
             Item("Stop").PerformClick();
-            Assert.False(sc.tim.Enabled);
-            Assert.True(sc.miRot.Enabled);
-            Assert.False(sc.miStop.Enabled);
-            sc.br = 2;
+            Assert.False(app.tim.Enabled);
+            Assert.True(app.miRot.Enabled);
+            Assert.False(app.miStop.Enabled);
+            app.br = 2;
             Item("Rotate").PerformClick();
-            Assert.True(sc.tim.Enabled);
-            Assert.Equal(0, sc.br);
-            Assert.Equal(sc.al[0], sc.curr);
-            Assert.False(sc.miRot.Enabled);
-            Assert.True(sc.miStop.Enabled);
+            Assert.True(app.tim.Enabled);
+            Assert.Equal(0, app.br);
+            Assert.Equal(app.al[0], app.curr);
+            Assert.False(app.miRot.Enabled);
+            Assert.True(app.miStop.Enabled);
         }
 
         [Fact]
         public void OnlyElf_RestartsARunningRotationOnTheImagesFolderAloneAndBack()
         {
             Item("Only Elf").PerformClick();
-            Assert.True(sc.onlyElf);
-            Assert.True(sc.miOnlyElf.Checked);
+            Assert.True(app.onlyElf);
+            Assert.True(app.miOnlyElf.Checked);
             Assert.Equal(new[] { "elf1.jpg", "elf2.png" }, Names());
-            Assert.Equal(sc.al[0], sc.curr);
-            Assert.True(sc.tim.Enabled);
+            Assert.Equal(app.al[0], app.curr);
+            Assert.True(app.tim.Enabled);
             Item("Only Elf").PerformClick();
-            Assert.False(sc.miOnlyElf.Checked);
-            Assert.Equal(4, sc.al.Count);
+            Assert.False(app.miOnlyElf.Checked);
+            Assert.Equal(4, app.al.Count);
         }
 
         [Fact]
@@ -217,9 +217,9 @@ namespace ScreenElf.Tests
         {
             Item("Stop").PerformClick();
             Item("Only Elf").PerformClick();
-            Assert.True(sc.onlyElf);
-            Assert.False(sc.tim.Enabled);
-            Assert.Equal(4, sc.al.Count);
+            Assert.True(app.onlyElf);
+            Assert.False(app.tim.Enabled);
+            Assert.Equal(4, app.al.Count);
             Item("Rotate").PerformClick();
             Assert.Equal(new[] { "elf1.jpg", "elf2.png" }, Names());
         }
@@ -228,10 +228,10 @@ namespace ScreenElf.Tests
         public void OnlyElf_WithAnEmptyImagesFolderShowsTheMessageAndForcesTheModeOff()
         {
             Item("Only Elf").PerformClick();
-            sc.elfFol = TempDir();
+            app.elfFol = TempDir();
             WithDialog(() => Item("Only Elf").PerformClick(), dlg => Assert.Equal("ScreenElf", dlg.Text));
-            Assert.False(sc.onlyElf);
-            Assert.False(sc.miOnlyElf.Checked);
+            Assert.False(app.onlyElf);
+            Assert.False(app.miOnlyElf.Checked);
             Assert.Equal(new[] { "elf1.jpg", "elf2.png" }, Names());
         }
 
@@ -241,7 +241,7 @@ namespace ScreenElf.Tests
             WithDialog(() => Item("Options").PerformClick(), dlg =>
             {
                 frmMain f = Assert.IsType<frmMain>(dlg);
-                Assert.Same(f, sc.f);
+                Assert.Same(f, app.f);
                 Item("Options").PerformClick();
                 Assert.Single(Application.OpenForms.Cast<Form>(), o => o.Name == "frmMain");
                 Assert.Equal("img0.jpg", f.lblCur.Text);
@@ -251,18 +251,18 @@ namespace ScreenElf.Tests
                 Assert.True(f.rbStr.Checked);
 
                 f.btnStop.PerformClick();
-                Assert.False(sc.tim.Enabled);
+                Assert.False(app.tim.Enabled);
                 Assert.True(f.btnRotate.Enabled);
                 Assert.False(f.btnStop.Enabled);
-                Assert.True(sc.miRot.Enabled);
+                Assert.True(app.miRot.Enabled);
                 f.btnRotate.PerformClick();
-                Assert.True(sc.tim.Enabled);
+                Assert.True(app.tim.Enabled);
                 Assert.False(f.btnRotate.Enabled);
 
                 Click(f.cbOS);
-                Assert.True(sc.onlyElf);
+                Assert.True(app.onlyElf);
                 Assert.True(f.cbOS.Checked);
-                Assert.True(sc.miOnlyElf.Checked);
+                Assert.True(app.miOnlyElf.Checked);
                 Assert.Equal("elf1.jpg", f.lblCur.Text);
                 Item("Only Elf").PerformClick();
                 Assert.False(f.cbOS.Checked);
@@ -277,13 +277,13 @@ namespace ScreenElf.Tests
                 CheckBox cb = dlg.Controls.Find("cbAutosave", true).OfType<CheckBox>().Single();
                 Click(cb);
                 Assert.True(Properties.Settings.Default.Autosave);
-                Assert.True(sc.timAutoSave.Enabled);
+                Assert.True(app.timAutoSave.Enabled);
                 Click(cb);
                 Assert.False(Properties.Settings.Default.Autosave);
-                Assert.False(sc.timAutoSave.Enabled);
+                Assert.False(app.timAutoSave.Enabled);
                 Click(cb);
             });
-            var second = new SomeClass();
+            var second = new TrayApp();
             Assert.True(second.timAutoSave.Enabled);
             second.tim.Stop();
             second.timAutoSave.Stop();
@@ -322,8 +322,8 @@ namespace ScreenElf.Tests
         {
             StubFile("STUB_DESKTOP_FILE", "1 2 E\n");
             File.Delete(data + "Items.txt");
-            sc.timAutoSave.Interval = 100;
-            sc.timAutoSave.Start();
+            app.timAutoSave.Interval = 100;
+            app.timAutoSave.Start();
             PumpUntil(() => File.Exists(data + "Items.txt"));
             Assert.Equal(new[] { "E" }, File.ReadAllLines(data + "Items.txt"));
         }
