@@ -79,7 +79,7 @@ namespace ScreenElf
         /// The index into al of the image currently shown. tim_Tick advances it and wraps it back
         /// to 0.
         /// </summary>
-        internal int br;
+        internal int index;
 
         internal System.Windows.Forms.ToolStripMenuItem miRot;
 
@@ -214,46 +214,46 @@ namespace ScreenElf
             // FileInfo array
             System.IO.FileInfo[] rgFiles;
             // new arraylist to hold our .jpg files
-            System.Collections.ArrayList ttt = new System.Collections.ArrayList();
+            System.Collections.ArrayList elfFiles = new System.Collections.ArrayList();
             // assemble files into array
             rgFiles = di.GetFiles("*.jpg");
             // for each file found, add it to the file names arraylist
             foreach (System.IO.FileInfo fi in rgFiles)
             {
-                ttt.Add(fi.FullName);
+                elfFiles.Add(fi.FullName);
             }
             // assemble files into array
             rgFiles = di.GetFiles("*.bmp");
             // for each file found, add it to the file names arraylist
             foreach (System.IO.FileInfo fi in rgFiles)
             {
-                ttt.Add(fi.FullName);
+                elfFiles.Add(fi.FullName);
             }
             // assemble files into array
             rgFiles = di.GetFiles("*.gif");
             // for each file found, add it to the file names arraylist
             foreach (System.IO.FileInfo fi in rgFiles)
             {
-                ttt.Add(fi.FullName);
+                elfFiles.Add(fi.FullName);
             }
             // assemble files into array
             rgFiles = di.GetFiles("*.png");
             // for each file found, add it to the file names arraylist
             foreach (System.IO.FileInfo fi in rgFiles)
             {
-                ttt.Add(fi.FullName);
+                elfFiles.Add(fi.FullName);
             }
             // assemble files into array
             rgFiles = di.GetFiles("*.tiff");
             // for each file found, add it to the file names arraylist
             foreach (System.IO.FileInfo fi in rgFiles)
             {
-                ttt.Add(fi.FullName);
+                elfFiles.Add(fi.FullName);
             }
 
             // This check only looks at the bundled folder. If it is empty, the mode is forced off
             // instead of toggled.
-            if (ttt.Count == 0)
+            if (elfFiles.Count == 0)
             {
                 if (f != null)
                 {
@@ -317,24 +317,24 @@ namespace ScreenElf
         /// <param name="e"></param>
         void tim_Tick(object sender, EventArgs e)
         {
-            br++;//counter
+            index++;//counter
 
-            // Once br passes the last index it wraps to 0. With 3 images the order is 1, 2, 0, 1,
+            // Once index passes the last image it wraps to 0. With 3 images the order is 1, 2, 0, 1,
             // and so on.
-            if (br <= al.Count - 1)
+            if (index <= al.Count - 1)
             {
-                myfun();
+                changeWallpaper();
             }
             else
             {
-                br = 0;
-                myfun();
+                index = 0;
+                changeWallpaper();
             }
         }
 
-        private void myfun()
+        private void changeWallpaper()
         {
-            myInfo mi = new myInfo(al[br].ToString(), Style.Stretched);
+            WallpaperInfo mi = new WallpaperInfo(al[index].ToString(), Style.Stretched);
 
             // A tick that comes while the previous change is still running skips applying the
             // wallpaper, but the label and curr still move on to this image.
@@ -342,7 +342,7 @@ namespace ScreenElf
                 bw.RunWorkerAsync(mi);
 
             // show image name
-            filePath = al[br].ToString();
+            filePath = al[index].ToString();
             curr = filePath;
             if (f != null)
             {
@@ -356,7 +356,7 @@ namespace ScreenElf
         /// </summary>
         private void bw_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            myInfo mi = e.Argument as myInfo;
+            WallpaperInfo mi = e.Argument as WallpaperInfo;
 
             Microsoft.Win32.RegistryKey rkWallPaper;
             // Open the desktopkey
@@ -560,8 +560,8 @@ namespace ScreenElf
             miRot.Enabled = false;
             miStop.Enabled = true;
             // start rotation
-            br = 0;
-            myInfo mi = new myInfo(al[0].ToString(), Style.Stretched);
+            index = 0;
+            WallpaperInfo mi = new WallpaperInfo(al[0].ToString(), Style.Stretched);
             if (!bw.IsBusy)
                 bw.RunWorkerAsync(mi);
             // show image name
@@ -1161,14 +1161,14 @@ namespace ScreenElf
         #endregion Key Structures
     }
 
-    class myInfo
+    class WallpaperInfo
     {
         public string filePath;
         public Style s;
-        public myInfo(string ff, Style ss)
+        public WallpaperInfo(string filePath, Style s)
         {
-            filePath = ff;
-            s = ss;
+            this.filePath = filePath;
+            this.s = s;
         }
     }
 }

@@ -161,12 +161,12 @@ namespace ScreenElf.Tests
                 Assert.Equal("2", desktop.GetValue("WallpaperStyle"));
                 Assert.Equal("0", desktop.GetValue("TileWallpaper"));
             }
-            app.br = 2;
+            app.index = 2;
             // elf2.png: this machine takes the Vista branch, which hands on a .bmp copy in Temp
             PumpUntil(() => applied(Path.GetDirectoryName(Application.ExecutablePath) + "\\Temp\\elf2.bmp"));
             Assert.Equal("elf2.png", Path.GetFileName(app.curr));
             PumpUntil(() => applied((string)app.al[0]));
-            Assert.Equal(0, app.br);
+            Assert.Equal(0, app.index);
         }
 
         [Fact]
@@ -189,10 +189,10 @@ namespace ScreenElf.Tests
             Assert.False(app.tim.Enabled);
             Assert.True(app.miRot.Enabled);
             Assert.False(app.miStop.Enabled);
-            app.br = 2;
+            app.index = 2;
             Item("Rotate").PerformClick();
             Assert.True(app.tim.Enabled);
-            Assert.Equal(0, app.br);
+            Assert.Equal(0, app.index);
             Assert.Equal(app.al[0], app.curr);
             Assert.False(app.miRot.Enabled);
             Assert.True(app.miStop.Enabled);
