@@ -398,9 +398,9 @@ namespace ScreenElf
                 if (System.IO.Path.GetExtension(mi.filePath) != ".bmp")
                 {
                     // get the filename without extension
-                    string ext = System.IO.Path.GetFileNameWithoutExtension(mi.filePath);
+                    string name = System.IO.Path.GetFileNameWithoutExtension(mi.filePath);
                     // assemble temporary file name
-                    string fileTemp = tempPath + @"\" + ext + ".bmp"; // temporary file
+                    string fileTemp = tempPath + @"\" + name + ".bmp"; // temporary file
                     // get the original image
                     System.Drawing.Image img = System.Drawing.Image.FromFile(mi.filePath);
                     // save as bmp in a temp folder in our app's folder
@@ -439,9 +439,9 @@ namespace ScreenElf
                     & System.IO.Path.GetExtension(mi.filePath) != ".jpg")
                 {
                     // get the filename without extension
-                    string ext = System.IO.Path.GetFileNameWithoutExtension(mi.filePath);
+                    string name = System.IO.Path.GetFileNameWithoutExtension(mi.filePath);
                     // assemble temporary file name
-                    string fileTemp = tempPath + @"\" + ext + ".bmp"; // temporary file
+                    string fileTemp = tempPath + @"\" + name + ".bmp"; // temporary file
                     // get the original image
                     System.Drawing.Image img = System.Drawing.Image.FromFile(mi.filePath);
                     // save as bmp in a temp folder in our app's folder
@@ -814,7 +814,7 @@ namespace ScreenElf
             IntPtr hProcess = IntPtr.Zero;
             IntPtr mem;
             IntPtr MemLVItem = IntPtr.Zero;
-            int structSize = 0, itemCount = 0, BytesReaden = 0, lvCount = 0, style = 0;
+            int structSize = 0, itemCount = 0, bytesWritten = 0, procID = 0, style = 0;
             IntPtr deskTophWnd;
 
             deskTophWnd = GetSysLVHwnd();
@@ -847,11 +847,11 @@ namespace ScreenElf
             // The size of one POINTAPI is 8 bytes, two 32-bit ints. The remote block is reused for
             // every item.
             structSize = System.Runtime.InteropServices.Marshal.SizeOf(m_OriginalPoint[0]);
-            GetWindowThreadProcessId(deskTophWnd, ref lvCount);
+            GetWindowThreadProcessId(deskTophWnd, ref procID);
             // LVM_GETITEMPOSITION writes the point through the lParam pointer, so the buffer has
             // to be allocated in the desktop process and then read back with ReadProcessMemory.
-            mem = GetMemSharedNT(lvCount, structSize, ref hProcess);
-            WriteProcessMemory(hProcess, mem, ref m_OriginalPoint[0], structSize, ref BytesReaden);
+            mem = GetMemSharedNT(procID, structSize, ref hProcess);
+            WriteProcessMemory(hProcess, mem, ref m_OriginalPoint[0], structSize, ref bytesWritten);
             // save the original points to m_OriginalPoint
             for (int i = 0; i <= itemCount - 1; i++)
             {
@@ -866,7 +866,7 @@ namespace ScreenElf
             // allocating LVITEM structure to save the text in the desktop icon
             vItem = new LVITEM();
             structSize = System.Runtime.InteropServices.Marshal.SizeOf(vItem);
-            MemLVItem = GetMemSharedNT(lvCount, structSize, ref hProcess);
+            MemLVItem = GetMemSharedNT(procID, structSize, ref hProcess);
 
 
             // The label buffer is 255 bytes with ANSI text. Longer labels are cut off, and that
@@ -876,7 +876,7 @@ namespace ScreenElf
             vItem.iSubItem = 0; //the zero based column
             vItem.pszText = Memtext; //text
             vItem.cchTextMax = MAX_LVMSTRING; //the max text 
-            WriteProcessMemory(hProcess, MemLVItem, ref vItem, structSize, ref BytesReaden);
+            WriteProcessMemory(hProcess, MemLVItem, ref vItem, structSize, ref bytesWritten);
             System.Text.StringBuilder strbuffer = new System.Text.StringBuilder(MAX_LVMSTRING);
             for (int i = 0; i <= itemCount - 1; i++)
             {
@@ -1059,11 +1059,11 @@ namespace ScreenElf
             IntPtr hProcess = new IntPtr();
             IntPtr mem;
             IntPtr memL = new IntPtr();
-            int sStyle = 0, sItem = 0, bRead = 0, bRead2 = 0;
+            int memSize = 0, sItem = 0, bWritten = 0, bRead = 0;
             GetWindowThreadProcessId(deskTophWnd, ref procID);
-            // sStyle is 0 here, so this only opens the process handle for hProcess. The returned
+            // memSize is 0 here, so this only opens the process handle for hProcess. The returned
             // address is never used.
-            mem = GetMemSharedNT(procID, sStyle, ref hProcess);
+            mem = GetMemSharedNT(procID, memSize, ref hProcess);
 
             //get the text for each icon
             //allocating LVITEM structure to text information from the desktop icons
@@ -1085,7 +1085,7 @@ namespace ScreenElf
             lItem.cchTextMax = MAX_LVMSTRING; //buffer size
             // LVITEM is copied into the remote block before the loop. The list view reads mask,
             // pszText and cchTextMax from there on every LVM_GETITEMTEXT.
-            WriteProcessMemory(hProcess, memL, ref lItem, sItem, ref bRead);
+            WriteProcessMemory(hProcess, memL, ref lItem, sItem, ref bWritten);
             System.Text.StringBuilder strbuffer = new System.Text.StringBuilder(MAX_LVMSTRING);
 
             //display all the desktop icon items
@@ -1094,7 +1094,7 @@ namespace ScreenElf
                 SendMessage(deskTophWnd, LVM_GETITEMTEXT, i, memL);//send the LVM_GETITEMTEXT message for each desktop item
                 // The text is read back from the remote buffer after each message. SendMessage is
                 // synchronous, so the buffer is filled by the time it returns.
-                ReadProcessMemory(hProcess, pMemtext, strbuffer, MAX_LVMSTRING, ref bRead2);//reads the text from the memory process
+                ReadProcessMemory(hProcess, pMemtext, strbuffer, MAX_LVMSTRING, ref bRead);//reads the text from the memory process
 
 
                 for (int j = 0; j < m_Items.Length; j++)
