@@ -56,10 +56,9 @@ namespace ScreenElf
         internal System.Windows.Forms.Timer timAutoSave = new System.Windows.Forms.Timer();
 
         /// <summary>
-        /// The rotation period in seconds. 600 / 20 = 30, and startRot multiplies it by 1000 for
-        /// the timer: 30 s.
+        /// The rotation period in seconds. startRot multiplies it by 1000 for the timer.
         /// </summary>
-        internal int interval = 600 / 20;
+        internal int interval = 30;
 
         internal string curr;
 
@@ -643,7 +642,6 @@ namespace ScreenElf
     /// </summary>
     internal static class Desktop
     {
-        public const string nullS = null;
         #region Constants declaration
         // for OpenProcess
         // http://msdn.microsoft.com/library/default.asp?url=/library/en-us/memory/base/openprocess.asp
@@ -828,8 +826,7 @@ namespace ScreenElf
             if ((style & LVS_AUTOARRANGE) == LVS_AUTOARRANGE)
             {
                 m_AutoArrange = true;
-                IntPtr parent = new IntPtr();
-                parent = GetParent(deskTophWnd);
+                IntPtr parent = GetParent(deskTophWnd);
                 SendMessage(parent, WM_COMMAND, IDM_TOGGLEAUTOARRANGE, 0);
             }
 
@@ -864,7 +861,6 @@ namespace ScreenElf
             FreeMemSharedNT(hProcess, mem, structSize);
 
             // allocating LVITEM structure to save the text in the desktop icon
-            vItem = new LVITEM();
             structSize = System.Runtime.InteropServices.Marshal.SizeOf(vItem);
             MemLVItem = GetMemSharedNT(procID, structSize, ref hProcess);
 
@@ -935,11 +931,9 @@ namespace ScreenElf
         /// </summary>
         private static IntPtr GetSysLVHwnd()
         {
-            IntPtr hwnd = new IntPtr();
-
-            hwnd = FindWindow("Progman", nullS);
-            hwnd = FindWindowEx(hwnd, 0, "SHELLDLL_defVIEW", nullS);
-            return FindWindowEx(hwnd, 0, "SysListView32", nullS);
+            IntPtr hwnd = FindWindow("Progman", null);
+            hwnd = FindWindowEx(hwnd, 0, "SHELLDLL_defVIEW", null);
+            return FindWindowEx(hwnd, 0, "SysListView32", null);
         }
 
         /// <summary>
@@ -961,8 +955,7 @@ namespace ScreenElf
             if ((style & LVS_AUTOARRANGE) == LVS_AUTOARRANGE)
             {
                 m_AutoArrange = true;
-                IntPtr parent = new IntPtr();
-                parent = GetParent(deskTophWnd);
+                IntPtr parent = GetParent(deskTophWnd);
                 SendMessage(parent, WM_COMMAND, IDM_TOGGLEAUTOARRANGE, 0);
             }
 
@@ -1057,17 +1050,15 @@ namespace ScreenElf
             LVITEM lItem = new LVITEM();
             int procID = 0;
             IntPtr hProcess = new IntPtr();
-            IntPtr mem;
             IntPtr memL = new IntPtr();
             int memSize = 0, sItem = 0, bWritten = 0, bRead = 0;
             GetWindowThreadProcessId(deskTophWnd, ref procID);
             // memSize is 0 here, so this only opens the process handle for hProcess. The returned
-            // address is never used.
-            mem = GetMemSharedNT(procID, memSize, ref hProcess);
+            // address is not kept.
+            GetMemSharedNT(procID, memSize, ref hProcess);
 
             //get the text for each icon
             //allocating LVITEM structure to text information from the desktop icons
-            lItem = new LVITEM();
             sItem = System.Runtime.InteropServices.Marshal.SizeOf(lItem);
             // This call opens the desktop process a second time and overwrites hProcess, so the
             // handle from the call above is closed first.
